@@ -161,6 +161,8 @@ namespace SoftRepairTool {
             try {
                 _Precent = 0;
                 FileCurCount = 0;
+                FileSize = 0;
+                FileCurSize = 0;
                 UpdateFileList UpFileList = new UpdateFileList();
                 List<string> PreCreateDirs = new List<string>();
                 OutInfo("正在从服务器获取信息...");
@@ -201,6 +203,7 @@ namespace SoftRepairTool {
                     UpdateFileList UpFileList2 = JsonConverterV2.DeserializeObject<UpdateFileList>(UrlTextResult.ResponseData);
                     if (UpFileList2 != null && UpFileList2.files != null && UpFileList2.files.Count > 0) {
                         RouterVesion = UpFileList2.version;
+                        baseurl = UpFileList2.baseurl;
                         PreCreateDirs.Add("save\\Routers\\");
                         foreach (UpdateFile u in UpFileList2.files) {
                             UpdateFile UpFile = u;
@@ -516,10 +519,10 @@ namespace SoftRepairTool {
                     nReadSize = ns.Read(nbytes, 0, 512);
                     while (nReadSize > 0) {
                         fs.Write(nbytes, 0, nReadSize);
-                        nReadSize = ns.Read(nbytes, 0, 512);
                         FileCurSize += nReadSize;
                         _Precent = (int)Math.Round(FileCurSize / FileSize * 100);
                         ShowPercent(Precent);
+                        nReadSize = ns.Read(nbytes, 0, 512);
                     }
                     intResult = 1;
                 }
@@ -572,10 +575,10 @@ namespace SoftRepairTool {
                     nReadSize = ns.Read(nbytes, 0, 512);
                     while (nReadSize > 0) {
                         fs.Write(nbytes, 0, nReadSize);
-                        nReadSize = ns.Read(nbytes, 0, 512);
                         FileCurSize += nReadSize;
                         _Precent = (int)Math.Round(FileCurSize / FileSize * 100);
                         ShowPercent(Precent);
+                        nReadSize = ns.Read(nbytes, 0, 512);
                     }
                     intResult = 1;
                 }

@@ -18,7 +18,7 @@ namespace SoftRepairTool.BLL {
             var result = Utils.ProcessHelper.StartCommand(
                 false, Configs.GlobalConfig.CurrPath,
                 Configs.GlobalConfig.CurrCmdExeFullFileName, lstCommands.ToArray(),
-                new ProcessMsgOutput(Utils.Utils.SaveLog), false, "bat_repair");
+                new ProcessMsgOutput(downLoadFile.SaveLog), false, "bat_repair");
 
             return result;
         }
@@ -34,7 +34,7 @@ namespace SoftRepairTool.BLL {
             var result = Utils.ProcessHelper.StartCommand(
                 false, Configs.GlobalConfig.CurrPath,
                 Configs.GlobalConfig.CurrCmdExeFullFileName, lstCommands.ToArray(),
-                new ProcessMsgOutput(Utils.Utils.SaveLog), false, "bat_repair");
+                new ProcessMsgOutput(downLoadFile.SaveLog), false, "bat_repair");
 
             return result;
         }
@@ -50,7 +50,7 @@ namespace SoftRepairTool.BLL {
             var result = Utils.ProcessHelper.StartCommand(
                 false, Configs.GlobalConfig.CurrPath,
                 Configs.GlobalConfig.CurrCmdExeFullFileName, lstCommands.ToArray(),
-                new ProcessMsgOutput(Utils.Utils.SaveLog), false, "bat_repair");
+                new ProcessMsgOutput(downLoadFile.SaveLog), false, "bat_repair");
 
             return result;
         }
