@@ -38,7 +38,7 @@ namespace SoftRepairTool {
 
             downLoad = new downLoadFile(this, strProductsKey);
             downLoad.OutInfo += strInfo => BeginInvoke((Action)(() => AppendLog(strInfo)));
-            downLoad.ShowPercent += nPercent => BeginInvoke((Action)(() => progressBar.Value = Math.Min(nPercent, 100)));
+            downLoad.ShowPercent += nPercent => BeginInvoke((Action)(() => progressBar.Value = nPercent));
             downLoad.DownloadComplete += sender => BeginInvoke((Action)(() => AppendLog("文件修复完成")));
             Shown += delegate { new Thread(CheckVersion) { IsBackground = true }.Start(); };
         }

@@ -49,12 +49,10 @@ namespace SoftRepairTool.Utils {
                         result.ResponseData = reader.ReadToEnd();
                     }
                 }
-            } catch (WebException ex) {
-                response = ex.Response as HttpWebResponse;
+            } catch (Exception ex) {
+                response = ex is WebException ? ((WebException)ex).Response as HttpWebResponse : null;
                 if (response != null)
                     result.CurrHttpStatuCode = response.StatusCode;
-                result.ErrorMsg = ex.Message;
-            } catch (Exception ex) {
                 result.ErrorMsg = ex.Message;
             } finally {
                 if (response != null)
