@@ -239,6 +239,7 @@ namespace SoftRepairTool {
                 FileCount = DiffUpFileList.files.Count;
                 OutInfo(String.Format("检测出需要修复的文件数量：{0}个，总大小：{1}B", FileCount, FileSize));
                 String str = "";
+                bool bAllDownloaded = true;
                 foreach (UpdateFile u in DiffUpFileList.files) {
                     UpdateFile UpFile = u;
                     FileCurCount++;
@@ -252,6 +253,8 @@ namespace SoftRepairTool {
                     OutInfo(str);
                     SaveLog(str, "SyncLog");
                     int WriteResult = DeownloadFile(DFilePath, System.IO.Path.Combine(baseurl, UpFile.hash + ".file"));
+                    if (WriteResult != 1)
+                        bAllDownloaded = false;
                     if (WriteResult == 0) {
                         OutInfo(UpFile.filename + "下载失败！");
                     } else if (WriteResult == -1) {
@@ -259,10 +262,12 @@ namespace SoftRepairTool {
                     }
                 }
 
-                //替换掉版本配置文件
-                WriteVersionFile(VersionFilePath, version);
-                //写入路由文件版本信息
-                WriteVersionFile(VersionRouterPath, RouterVesion);
+                //全部下载成功才替换掉版本配置文件，否则下次检查仍会提示更新
+                if (bAllDownloaded) {
+                    WriteVersionFile(VersionFilePath, version);
+                    //写入路由文件版本信息
+                    WriteVersionFile(VersionRouterPath, RouterVesion);
+                }
                 //触发下载完成事件
                 DownloadComplete(sender);
             } catch (Exception Msg) {
@@ -437,6 +442,7 @@ namespace SoftRepairTool {
 
         public static ResponseResult GetUrlText(string Uri, Encoding Coding, int TimeOut) {
             var HttpRequestHeaderList = new Dictionary<HttpRequestHeader, string>();
+            HttpRequestHeaderList[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/40.0.2214.94 Safari/537.36";
 
             ResponseResult responeResult = httpTools.SendRequest(Uri,nTimeout: 30,
                 nMethod: "GET",
@@ -446,7 +452,7 @@ namespace SoftRepairTool {
                 bIgnoreCertificateErrors: false,
                 dictHeaders: HttpRequestHeaderList,
                 strAccept: "*/*",
-                strReferrer: "User-Agent:Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/40.0.2214.94 Safari/537.36",
+                strReferrer: null,
                 bAllowAutoRedirect: false,
                 bDecodeResult: false,
                 bNormalOperation: false);
@@ -463,7 +469,7 @@ namespace SoftRepairTool {
         /// </summary>
         public static string GetMD5HashFromFile(string fileName) {
             try {
-                FileStream fs = new FileStream(fileName, System.IO.FileMode.Open);
+                FileStream fs = new FileStream(fileName, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
                 byte[] retVal = md5.ComputeHash(fs);
                 fs.Close();
@@ -492,13 +498,14 @@ namespace SoftRepairTool {
 
             long lStartPos = 0;
             FileStream fs = null;
+            //先写入临时文件，下载成功后再替换原文件
+            String strTempFileName = strFileName + ".tmp";
             //保存文件名 以及断点位置
             if (File.Exists(strFileName)) {
-                File.Delete(strFileName);
-                fs = new FileStream(strFileName, FileMode.Create);
+                fs = new FileStream(strTempFileName, FileMode.Create);
                 lStartPos = 0;
             } else {
-                fs = new FileStream(strFileName, FileMode.Create);
+                fs = new FileStream(strTempFileName, FileMode.Create);
                 lStartPos = 0;
             }
 
@@ -524,6 +531,9 @@ namespace SoftRepairTool {
                         ShowPercent(Precent);
                         nReadSize = ns.Read(nbytes, 0, 512);
                     }
+                    fs.Close();
+                    File.Delete(strFileName);
+                    File.Move(strTempFileName, strFileName);
                     intResult = 1;
                 }
             } catch (Exception Msg) {
@@ -538,6 +548,7 @@ namespace SoftRepairTool {
                 if (ns != null) { ns.Close(); ns.Dispose(); }
                 if (request != null) { request.Abort(); }
                 if (fs != null) { fs.Close(); }
+                if (intResult != 1) File.Delete(strTempFileName);
 
             }
             return intResult;
@@ -548,13 +559,14 @@ namespace SoftRepairTool {
 
             long lStartPos = 0;
             FileStream fs = null;
+            //先写入临时文件，下载成功后再替换原文件
+            String strTempFileName = strFileName + ".tmp";
             //保存文件名 以及断点位置
             if (File.Exists(strFileName)) {
-                File.Delete(strFileName);
-                fs = new FileStream(strFileName, FileMode.Create);
+                fs = new FileStream(strTempFileName, FileMode.Create);
                 lStartPos = 0;
             } else {
-                fs = new FileStream(strFileName, FileMode.Create);
+                fs = new FileStream(strTempFileName, FileMode.Create);
                 lStartPos = 0;
             }
 
@@ -580,6 +592,9 @@ namespace SoftRepairTool {
                         ShowPercent(Precent);
                         nReadSize = ns.Read(nbytes, 0, 512);
                     }
+                    fs.Close();
+                    File.Delete(strFileName);
+                    File.Move(strTempFileName, strFileName);
                     intResult = 1;
                 }
             } catch (Exception Msg) {
@@ -594,6 +609,7 @@ namespace SoftRepairTool {
                 if (ns != null) { ns.Close(); ns.Dispose(); }
                 if (request != null) { request.Abort(); }
                 if (fs != null) { fs.Close(); }
+                if (intResult != 1) File.Delete(strTempFileName);
 
             }
             return intResult;

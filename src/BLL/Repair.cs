@@ -13,7 +13,7 @@ namespace SoftRepairTool.BLL {
             var lstCommands = new System.Collections.Generic.List<string>();
             lstCommands.Add(
                 string.Format(
-                    " regsvr32  {0}\\comdlg32.ocx ", Configs.GlobalConfig.CurrPath));
+                    " regsvr32  \"{0}\\comdlg32.ocx\" ", Configs.GlobalConfig.CurrPath));
 
             var result = Utils.ProcessHelper.StartCommand(
                 false, Configs.GlobalConfig.CurrPath,

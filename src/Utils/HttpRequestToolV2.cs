@@ -37,7 +37,10 @@ namespace SoftRepairTool.Utils {
                 request.Timeout = nTimeout * 1000;
                 request.Method = nMethod;
                 foreach (var header in dictHeaders) {
-                    request.Headers[header.Key] = header.Value;
+                    if (header.Key == HttpRequestHeader.UserAgent)
+                        request.UserAgent = header.Value;
+                    else
+                        request.Headers[header.Key] = header.Value;
                 }
                 request.Accept = strAccept;
                 request.Referer = strReferrer;

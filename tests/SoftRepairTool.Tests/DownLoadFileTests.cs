@@ -83,7 +83,9 @@ namespace SoftRepairTool.Tests {
             ServerFile("taobao/sub/a.dat", 2000);
             lstInfo.Clear();
             lstPercent.Clear();
-            downLoad.StartDownload();
+            //本地文件正被其他程序只读打开时也要检查出差异
+            using (new FileStream(Path.Combine(Application.StartupPath, "sub", "a.dat"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                downLoad.StartDownload();
             AssertSameFile("taobao/sub/a.dat", "sub/a.dat");
             Assert.Contains("检测出需要修复的文件数量：1个，总大小：2000B", lstInfo);
             Assert.Equal(100, lstPercent[lstPercent.Count - 1]);
@@ -97,6 +99,23 @@ namespace SoftRepairTool.Tests {
             Assert.False(downLoad.CheckSetUp());
             Assert.False(downLoad.CheckUpdate());
             ServerFile("router/r.dat", 700);
+            Assert.True(downLoad.CheckUpdate());
+        }
+
+        [Fact]
+        public void AFailedDownloadKeepsTheOldFileAndTheOldVersion() {
+            var downLoad = NewDownLoadFile("1");
+            downLoad.StartDownload();
+            string strServerFile = Path.Combine(strServerDir, "taobao", "sub", "a.dat");
+            byte[] oldBytes = File.ReadAllBytes(strServerFile);
+            ServerFile("taobao/sub/a.dat", 2000);
+            byte[] newBytes = File.ReadAllBytes(strServerFile);
+            //修复开始后服务器上的文件又变了，按旧hash下载返回404
+            downLoad.OutInfo += strInfo => { if (strInfo.StartsWith("正在修复")) ServerFile("taobao/sub/a.dat", 2000); };
+            downLoad.StartDownload();
+            File.WriteAllBytes(strServerFile, newBytes);
+
+            Assert.Equal(oldBytes, File.ReadAllBytes(Path.Combine(Application.StartupPath, "sub", "a.dat")));
             Assert.True(downLoad.CheckUpdate());
         }
 

@@ -10,7 +10,7 @@ namespace SoftRepairTool.Tests {
         public void EachRepairRunsItsCommandInCmdAndLogsTheOutput() {
             string strLogFile = Path.Combine(GlobalConfig.CurrPath, "bat_repair", DateTime.Now.ToString("yyyyMMdd") + ".log");
             var jobs = new (Func<string> Repair, string Command)[] {
-                (Repair.Repair_FailedToLoadControl, string.Format("regsvr32  {0}\\comdlg32.ocx", GlobalConfig.CurrPath)),
+                (Repair.Repair_FailedToLoadControl, string.Format("regsvr32  \"{0}\\comdlg32.ocx\"", GlobalConfig.CurrPath)),
                 (Repair.Repair_ClientRequestException, "netsh winsock reset"),
                 (Repair.Repair_UnableUpdate, "ipconfig/flushdns"),
             };
