@@ -167,9 +167,7 @@ namespace SoftRepairTool {
                 List<string> PreCreateDirs = new List<string>();
                 OutInfo("正在从服务器获取信息...");
                 //请求文件差异
-                ResponseResult UrlTextResult = null;
-
-                UrlTextResult = GetUrlText(GetUpdateUrl, System.Text.Encoding.Default);
+                ResponseResult UrlTextResult = GetUrlText(GetUpdateUrl, System.Text.Encoding.Default);
                 if (UrlTextResult.CurrHttpStatuCode != System.Net.HttpStatusCode.OK) {
                     ChangeUrl();
                     UrlTextResult = GetUrlText(GetUpdateUrl, System.Text.Encoding.Default);
@@ -183,8 +181,7 @@ namespace SoftRepairTool {
                         foreach (string s in UpFileList2.dirs) {
                             PreCreateDirs.Add(s);
                         }
-                        foreach (UpdateFile u in UpFileList2.files) {
-                            UpdateFile UpFile = u;
+                        foreach (UpdateFile UpFile in UpFileList2.files) {
                             UpFileList.files.Add(UpFile);
                         }
 
@@ -205,8 +202,7 @@ namespace SoftRepairTool {
                         RouterVesion = UpFileList2.version;
                         baseurl = UpFileList2.baseurl;
                         PreCreateDirs.Add("save\\Routers\\");
-                        foreach (UpdateFile u in UpFileList2.files) {
-                            UpdateFile UpFile = u;
+                        foreach (UpdateFile UpFile in UpFileList2.files) {
                             UpFile.filename = "save\\Routers\\" + UpFile.filename;
                             UpFileList.files.Add(UpFile);
                         }
@@ -232,16 +228,14 @@ namespace SoftRepairTool {
 
                 OutInfo("正在扫描本地文件..");
                 UpdateFileList DiffUpFileList = CheckFileDiff(UpFileList);
-                foreach (UpdateFile u in DiffUpFileList.files) {
-                    UpdateFile UpFile = u;
+                foreach (UpdateFile UpFile in DiffUpFileList.files) {
                     FileSize += UpFile.size;
                 }
                 FileCount = DiffUpFileList.files.Count;
                 OutInfo(String.Format("检测出需要修复的文件数量：{0}个，总大小：{1}B", FileCount, FileSize));
                 String str = "";
                 bool bAllDownloaded = true;
-                foreach (UpdateFile u in DiffUpFileList.files) {
-                    UpdateFile UpFile = u;
+                foreach (UpdateFile UpFile in DiffUpFileList.files) {
                     FileCurCount++;
                     FileCurName = UpFile.filename;
                     String DFilePath = System.IO.Path.Combine(BasicPath, UpFile.filename);
@@ -444,7 +438,7 @@ namespace SoftRepairTool {
             var HttpRequestHeaderList = new Dictionary<HttpRequestHeader, string>();
             HttpRequestHeaderList[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/40.0.2214.94 Safari/537.36";
 
-            ResponseResult responeResult = httpTools.SendRequest(Uri,nTimeout: 30,
+            return httpTools.SendRequest(Uri,nTimeout: 30,
                 nMethod: "GET",
                 strOverrideCharset: null,
                 strResponseCharset: Coding,
@@ -456,8 +450,6 @@ namespace SoftRepairTool {
                 bAllowAutoRedirect: false,
                 bDecodeResult: false,
                 bNormalOperation: false);
-
-            return responeResult;
         }
 
 
@@ -516,7 +508,7 @@ namespace SoftRepairTool {
                 request = (HttpWebRequest)WebRequest.Create(file);
                 //设置起始位置
                 if (lStartPos > 0)
-                    request.AddRange((int)lStartPos); //设置Range值
+                    request.AddRange(lStartPos); //设置Range值
 
                 ns = request.GetResponse().GetResponseStream();
                 //定义一个字节数据
@@ -577,7 +569,7 @@ namespace SoftRepairTool {
                 request = (HttpWebRequest)WebRequest.Create(file);
                 //设置起始位置
                 if (lStartPos > 0)
-                    request.AddRange((int)lStartPos); //设置Range值
+                    request.AddRange(lStartPos); //设置Range值
 
                 ns = request.GetResponse().GetResponseStream();
                 //定义一个字节数据

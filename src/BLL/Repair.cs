@@ -1,5 +1,3 @@
-using SoftRepairTool.Utils;
-
 namespace SoftRepairTool.BLL {
     /// <summary>
     /// 修复业务处理类
@@ -15,12 +13,10 @@ namespace SoftRepairTool.BLL {
                 string.Format(
                     " regsvr32  \"{0}\\comdlg32.ocx\" ", Configs.GlobalConfig.CurrPath));
 
-            var result = Utils.ProcessHelper.StartCommand(
+            return Utils.ProcessHelper.StartCommand(
                 false, Configs.GlobalConfig.CurrPath,
                 Configs.GlobalConfig.CurrCmdExeFullFileName, lstCommands.ToArray(),
-                new ProcessMsgOutput(downLoadFile.SaveLog), false, "bat_repair");
-
-            return result;
+                downLoadFile.SaveLog, false, "bat_repair");
         }
         /// <summary>
         /// 计算机管理无法连接ClientRequestexception
@@ -31,12 +27,10 @@ namespace SoftRepairTool.BLL {
 
             lstCommands.Add(" netsh winsock reset ");
 
-            var result = Utils.ProcessHelper.StartCommand(
+            return Utils.ProcessHelper.StartCommand(
                 false, Configs.GlobalConfig.CurrPath,
                 Configs.GlobalConfig.CurrCmdExeFullFileName, lstCommands.ToArray(),
-                new ProcessMsgOutput(downLoadFile.SaveLog), false, "bat_repair");
-
-            return result;
+                downLoadFile.SaveLog, false, "bat_repair");
         }
         /// <summary>
         /// 腾讯应用宝更新时提示无法联网
@@ -47,12 +41,10 @@ namespace SoftRepairTool.BLL {
 
             lstCommands.Add(" ipconfig/flushdns ");
 
-            var result = Utils.ProcessHelper.StartCommand(
+            return Utils.ProcessHelper.StartCommand(
                 false, Configs.GlobalConfig.CurrPath,
                 Configs.GlobalConfig.CurrCmdExeFullFileName, lstCommands.ToArray(),
-                new ProcessMsgOutput(downLoadFile.SaveLog), false, "bat_repair");
-
-            return result;
+                downLoadFile.SaveLog, false, "bat_repair");
         }
     }
 }
