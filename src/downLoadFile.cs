@@ -438,7 +438,7 @@ namespace SoftRepairTool {
             var HttpRequestHeaderList = new Dictionary<HttpRequestHeader, string>();
             HttpRequestHeaderList[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/40.0.2214.94 Safari/537.36";
 
-            return httpTools.SendRequest(Uri,nTimeout: 30,
+            return httpTools.SendRequest(Uri,nTimeout: TimeOut,
                 nMethod: "GET",
                 strOverrideCharset: null,
                 strResponseCharset: Coding,
