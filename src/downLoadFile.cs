@@ -489,17 +489,9 @@ namespace SoftRepairTool {
             int intResult = 0;
 
             long lStartPos = 0;
-            FileStream fs = null;
             //先写入临时文件，下载成功后再替换原文件
             String strTempFileName = strFileName + ".tmp";
-            //保存文件名 以及断点位置
-            if (File.Exists(strFileName)) {
-                fs = new FileStream(strTempFileName, FileMode.Create);
-                lStartPos = 0;
-            } else {
-                fs = new FileStream(strTempFileName, FileMode.Create);
-                lStartPos = 0;
-            }
+            FileStream fs = new FileStream(strTempFileName, FileMode.Create);
 
             HttpWebRequest request = null;
             Stream ns = null;
@@ -550,17 +542,9 @@ namespace SoftRepairTool {
             int intResult = 0;
 
             long lStartPos = 0;
-            FileStream fs = null;
             //先写入临时文件，下载成功后再替换原文件
             String strTempFileName = strFileName + ".tmp";
-            //保存文件名 以及断点位置
-            if (File.Exists(strFileName)) {
-                fs = new FileStream(strTempFileName, FileMode.Create);
-                lStartPos = 0;
-            } else {
-                fs = new FileStream(strTempFileName, FileMode.Create);
-                lStartPos = 0;
-            }
+            FileStream fs = new FileStream(strTempFileName, FileMode.Create);
 
             HttpWebRequest request = null;
             Stream ns = null;
