@@ -65,7 +65,7 @@ namespace SoftRepairTool {
         private String VersionRouterPath;
         private String baseurl;
         private String version;
-        private String RouterVesion;
+        private String RouterVersion;
         private int FileCount = 0;
         private int FileCurCount = 0;
         private String FileCurName;
@@ -168,7 +168,7 @@ namespace SoftRepairTool {
                 OutInfo("正在从服务器获取信息...");
                 //请求文件差异
                 ResponseResult UrlTextResult = GetUrlText(GetUpdateUrl, System.Text.Encoding.Default);
-                if (UrlTextResult.CurrHttpStatuCode != System.Net.HttpStatusCode.OK) {
+                if (UrlTextResult.CurrHttpStatusCode != System.Net.HttpStatusCode.OK) {
                     ChangeUrl();
                     UrlTextResult = GetUrlText(GetUpdateUrl, System.Text.Encoding.Default);
                 }
@@ -191,7 +191,7 @@ namespace SoftRepairTool {
                     }
                 } else {
                     //下载更新配置文件失败了
-                    OutInfo(string.Format("获取基础数据失败，http错误码={0},错误消息：{1}", UrlTextResult.CurrHttpStatuCode.ToString(),
+                    OutInfo(string.Format("获取基础数据失败，http错误码={0},错误消息：{1}", UrlTextResult.CurrHttpStatusCode.ToString(),
                         UrlTextResult.GetFormatErrorTips()));
                 }
 
@@ -199,7 +199,7 @@ namespace SoftRepairTool {
                 if (!string.IsNullOrEmpty(UrlTextResult.ResponseData)) {
                     UpdateFileList UpFileList2 = JsonConverterV2.DeserializeObject<UpdateFileList>(UrlTextResult.ResponseData);
                     if (UpFileList2 != null && UpFileList2.files != null && UpFileList2.files.Count > 0) {
-                        RouterVesion = UpFileList2.version;
+                        RouterVersion = UpFileList2.version;
                         baseurl = UpFileList2.baseurl;
                         PreCreateDirs.Add("save\\Routers\\");
                         foreach (UpdateFile UpFile in UpFileList2.files) {
@@ -212,7 +212,7 @@ namespace SoftRepairTool {
                     }
                 } else {
                     //下载更新配置文件失败了
-                    OutInfo(string.Format("获取Router信息失败，http错误码={0},错误消息：{1}", UrlTextResult.CurrHttpStatuCode.ToString(),
+                    OutInfo(string.Format("获取Router信息失败，http错误码={0},错误消息：{1}", UrlTextResult.CurrHttpStatusCode.ToString(),
                         UrlTextResult.GetFormatErrorTips()));
                 }
                 //首先创建目录
@@ -246,7 +246,7 @@ namespace SoftRepairTool {
                     str = String.Format("正在修复第个{0}/{1}个文件：{2}", FileCurCount, DiffUpFileList.files.Count, UpFile.filename);
                     OutInfo(str);
                     SaveLog(str, "SyncLog");
-                    int WriteResult = DeownloadFile(DFilePath, System.IO.Path.Combine(baseurl, UpFile.hash + ".file"));
+                    int WriteResult = DownloadFile(DFilePath, System.IO.Path.Combine(baseurl, UpFile.hash + ".file"));
                     if (WriteResult != 1)
                         bAllDownloaded = false;
                     if (WriteResult == 0) {
@@ -260,7 +260,7 @@ namespace SoftRepairTool {
                 if (bAllDownloaded) {
                     WriteVersionFile(VersionFilePath, version);
                     //写入路由文件版本信息
-                    WriteVersionFile(VersionRouterPath, RouterVesion);
+                    WriteVersionFile(VersionRouterPath, RouterVersion);
                 }
                 //触发下载完成事件
                 DownloadComplete(sender);
@@ -485,7 +485,7 @@ namespace SoftRepairTool {
         /// <param name="file">文件url</param>
         ///
         /// <returns>1成功 0文件http异常 -1当前url异常</returns>
-        public int DeownloadFile(string strFileName, string file) {
+        public int DownloadFile(string strFileName, string file) {
             int intResult = 0;
 
             long lStartPos = 0;
@@ -538,7 +538,7 @@ namespace SoftRepairTool {
             return intResult;
         }
 
-        public int DeownloadFileWithBreakPoint(string strFileName, string file) {
+        public int DownloadFileWithBreakPoint(string strFileName, string file) {
             int intResult = 0;
 
             long lStartPos = 0;

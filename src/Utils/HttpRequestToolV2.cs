@@ -46,7 +46,7 @@ namespace SoftRepairTool.Utils {
                 request.Referer = strReferrer;
                 request.AllowAutoRedirect = bAllowAutoRedirect;
                 response = (HttpWebResponse)request.GetResponse();
-                result.CurrHttpStatuCode = response.StatusCode;
+                result.CurrHttpStatusCode = response.StatusCode;
                 if (response.StatusCode == HttpStatusCode.OK) {
                     using (var reader = new StreamReader(response.GetResponseStream(), strResponseCharset)) {
                         result.ResponseData = reader.ReadToEnd();
@@ -55,7 +55,7 @@ namespace SoftRepairTool.Utils {
             } catch (Exception ex) {
                 response = ex is WebException ? ((WebException)ex).Response as HttpWebResponse : null;
                 if (response != null)
-                    result.CurrHttpStatuCode = response.StatusCode;
+                    result.CurrHttpStatusCode = response.StatusCode;
                 result.ErrorMsg = ex.Message;
             } finally {
                 if (response != null)

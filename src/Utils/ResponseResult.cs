@@ -8,7 +8,7 @@ namespace SoftRepairTool.Utils {
         /// <summary>
         /// http状态码，未收到响应时为0
         /// </summary>
-        public HttpStatusCode CurrHttpStatuCode { get; set; }
+        public HttpStatusCode CurrHttpStatusCode { get; set; }
 
         /// <summary>
         /// 返回的内容，仅在请求成功时有值
@@ -25,7 +25,7 @@ namespace SoftRepairTool.Utils {
         /// </summary>
         public string GetFormatErrorTips() {
             if (string.IsNullOrEmpty(ErrorMsg))
-                return string.Format("服务器返回{0}({1})", (int)CurrHttpStatuCode, CurrHttpStatuCode);
+                return string.Format("服务器返回{0}({1})", (int)CurrHttpStatusCode, CurrHttpStatusCode);
             return ErrorMsg;
         }
     }
