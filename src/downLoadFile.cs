@@ -283,12 +283,12 @@ namespace SoftRepairTool {
         /// <summary>
         /// 写入版本配置文件
         /// </summary>
-        /// <param name="VersionFilePath">版本配置文件路径</param>
+        /// <param name="FilePath">版本配置文件路径</param>
         /// <param name="VersionStr">版本配置文件的内容</param>
-        private void WriteVersionFile(String VersionFilePath, String VersionStr) {
-            if (File.Exists(VersionFilePath))
-                File.Delete(VersionFilePath);
-            using (FileStream fs = new FileStream(VersionFilePath, FileMode.Create)) {
+        private void WriteVersionFile(String FilePath, String VersionStr) {
+            if (File.Exists(FilePath))
+                File.Delete(FilePath);
+            using (FileStream fs = new FileStream(FilePath, FileMode.Create)) {
                 StreamWriter sw = new StreamWriter(fs, System.Text.Encoding.UTF8);
                 try {
                     sw.Write(VersionStr);
@@ -329,15 +329,15 @@ namespace SoftRepairTool {
         /// <summary>
         /// 检查本地版本是否与服务器一致
         /// </summary>
-        /// <param name="GetCheckString">检查url</param>
+        /// <param name="CheckUrl">检查url</param>
         /// <param name="CheckUpdateFilePath">验证文件path</param>
         /// <returns>true版本一致</returns>
-        private bool CheckUpdate(String GetCheckString, String CheckUpdateFilePath) {
+        private bool CheckUpdate(String CheckUrl, String CheckUpdateFilePath) {
             //判断同目录下是否存在更新文件配置文件
             if (!File.Exists(CheckUpdateFilePath))
                 return false;
             //请求最新的版本号
-            string data = GetUrlText(GetCheckString).ResponseData;
+            string data = GetUrlText(CheckUrl).ResponseData;
             if (!String.IsNullOrEmpty(data)) {
                 using (StreamReader sr = new StreamReader(CheckUpdateFilePath)) {
                     string line = sr.ReadLine();
