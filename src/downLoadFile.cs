@@ -142,7 +142,7 @@ namespace SoftRepairTool {
             SaveLog("channel_changed", null);
         }
 
-        //进度条的百分比,对xaml形符合数据
+        //进度条的百分比,供xaml绑定数据
         private int _Precent = 0;
         public int Precent {
             get { return _Precent; }
